@@ -59,6 +59,9 @@ namespace TELMENO.Tests
             foreach (string f in Directory.GetFiles(Raiz)) if (!f.EndsWith(".db")) File.Delete(f);
             foreach (string f in Directory.GetFiles(Raiz + "/TEMP")) File.Delete(f);
             foreach (Form f in Application.OpenForms.Cast<Form>().ToList()) f.Dispose();
+            if (MyGlobals.filetest != null) MyGlobals.filetest.Close();
+            MyGlobals.filetest = null;
+            MyGlobals.test = "0";
             MyGlobals.sfile_ini = Raiz + "/hzenbevik.ini";
             File.WriteAllText(MyGlobals.sfile_ini, File.ReadAllText(Repo + "/src/TELMENO/hzenbevik.ini")
                 .Replace("http://127.0.0.1:8765/", Url).Replace("/TMP/TELMENO/share", Compartida));
@@ -96,27 +99,41 @@ namespace TELMENO.Tests
             Llamar(o, metodo, null, EventArgs.Empty);
         }
 
-        /// <summary>Answers every message box with the given result and keeps their texts.</summary>
-        public static List<string> Responder(DialogResult respuesta, Action accion)
+        /// <summary>Runs accion; each window that opens meanwhile is handed once to alAbrir.</summary>
+        public static void Dialogo(Action<Form> alAbrir, Action accion)
         {
-            List<string> textos = new List<string>();
+            HashSet<Form> vistos = new HashSet<Form>();
             using (Timer t = new Timer())
             {
                 t.Interval = 200;
                 t.Tick += (s, e) =>
                 {
                     foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
-                    {
-                        if (f.GetType().Name != "MessageBoxForm") continue;
-                        FieldInfo fi = f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-                        textos.Add(fi != null ? (string)fi.GetValue(f) : f.Text);
-                        f.DialogResult = respuesta;
-                    }
+                        if (f.Visible && vistos.Add(f)) alAbrir(f);
                 };
                 t.Start();
                 accion();
             }
+        }
+
+        /// <summary>Answers every message box with the given result; returns "caption|text" of each.</summary>
+        public static List<string> Responder(DialogResult respuesta, Action accion)
+        {
+            List<string> textos = new List<string>();
+            Dialogo(f =>
+            {
+                if (f.GetType().Name != "MessageBoxForm") return;
+                FieldInfo fi = f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+                textos.Add(f.Text + "|" + (fi != null ? fi.GetValue(f) : ""));
+                f.DialogResult = respuesta;
+            }, accion);
             return textos;
+        }
+
+        public static string Leer(string fichero)
+        {
+            using (StreamReader r = new StreamReader(new FileStream(fichero, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                return r.ReadToEnd();
         }
 
         /// <summary>Rows of the stand-in's database.</summary>
