@@ -160,7 +160,7 @@ namespace WindowsFormsApplication1 {
                     }
                     paths.Clear();
 
-                    if (MyGlobals.test != "1" && MyGlobals.test != "2") {
+                    if (MyGlobals.test != "1" && MyGlobals.test != "2" && MyGlobals.suser_cfg_ivarios < 0) {
                         string W_DIREC;
                         W_DIREC = Environment.GetEnvironmentVariable("TEMP", EnvironmentVariableTarget.Process).Trim().ToUpper();
                         DirectoryInfo dirInfo = new DirectoryInfo(W_DIREC);

@@ -299,6 +299,7 @@ namespace WindowsFormsApplication1
                 try {
                     scanned = (WIA.ImageFile)dialog.ShowTransfer(source, wiaFormatBMP, false);
                     pages_num++;
+                    if (MyGlobals.suser_cfg_evarios == "1") MyGlobals.suser_cfg_ivarios = pages_num;
 
                     page_file = System.Environment.GetEnvironmentVariable("TEMP", EnvironmentVariableTarget.Process).Trim().ToUpper()
                         + "\\TELMENO_" + pages_num + ".bmp";
