@@ -13,7 +13,7 @@ if [ -z "$TELMENO_SCAN_PAGES" ]; then
   export TELMENO_SCAN_PAGES="$RUN/paginas"
   python3 - "$TELMENO_SCAN_PAGES" <<'PY'
 import struct, sys
-w, h = 850, 1100  # A carta a 100 ppp
+w, h = 848, 1100  # A carta a 100 ppp (filas múltiplo de 4 bytes)
 for n, tinta in (("1", True), ("2", False), ("3", True)):
     fila = bytearray(b"\xff" * (w * 3))
     datos = bytearray()
@@ -30,6 +30,6 @@ fi
 [ -f "$OUT\\hzenbevik.ini" ] || cp src/TELMENO/hzenbevik.ini "$OUT\\hzenbevik.ini"
 python3 stubs/server/server.py "$RUN/telmeno.db" --port 8765 --share "$RUN/share" 2>"$RUN/server.log" &
 SERVER=$!
-trap 'kill $SERVER' EXIT
+trap 'kill $SERVER 2>/dev/null || true' EXIT
 sleep 1
 mono "$OUT/TELMENO.exe"

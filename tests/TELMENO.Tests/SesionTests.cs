@@ -147,7 +147,7 @@ namespace TELMENO.Tests
                 {
                     if (!(d is Fo_PFX)) return;
                     ListBox lbox = Entorno.Campo<ListBox>(d, "LBOX");
-                    Assert.Equal(1, lbox.Items.Count);
+                    Assert.Single(lbox.Items);
                     lbox.SelectedIndex = 0;
                     Entorno.Pulsar(d, "OkButton_Click");
                     d.DialogResult = DialogResult.OK;
