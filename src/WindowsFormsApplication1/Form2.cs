@@ -53,6 +53,17 @@ namespace WindowsFormsApplication1
             fila++;
         }
 
+        private Button Boton(string texto, int x, int y, int ancho, EventHandler click)
+        {
+            Button b = new Button();
+            b.Text = texto;
+            b.Location = new Point(x, y);
+            b.Size = new Size(ancho, 23);
+            if (click != null) b.Click += click;
+            Controls.Add(b);
+            return b;
+        }
+
         private static string Marcado(CheckBox k)
         {
             return k.Checked ? "1" : "0";
@@ -83,30 +94,11 @@ namespace WindowsFormsApplication1
             tPFX_KEY = Texto("Contraseña del PFX", MyGlobals.spfx_key);
             tPFX_KEY.PasswordChar = '*';
 
-            bPFX = new Button();
-            bPFX.Text = "Certificado del servidor ...";
-            bPFX.Location = new Point(12, 20 + fila * 25);
-            bPFX.Size = new Size(210, 23);
-            bPFX.Click += new EventHandler(bPFX_Click);
-            bForm3 = new Button();
-            bForm3.Text = "Base local ...";
-            bForm3.Location = new Point(225, 20 + fila * 25);
-            bForm3.Size = new Size(150, 23);
-            bForm3.Click += new EventHandler(bForm3_Click);
-            OkButton = new Button();
-            OkButton.Text = "&Aceptar";
-            OkButton.Location = new Point(120, 55 + fila * 25);
-            OkButton.Size = new Size(133, 23);
-            OkButton.Click += new EventHandler(OkButton_Click);
-            CancelButtonX = new Button();
-            CancelButtonX.Text = "&Cancelar";
+            bPFX = Boton("Certificado del servidor ...", 12, 20 + fila * 25, 210, bPFX_Click);
+            bForm3 = Boton("Base local ...", 225, 20 + fila * 25, 150, bForm3_Click);
+            OkButton = Boton("&Aceptar", 120, 55 + fila * 25, 133, OkButton_Click);
+            CancelButtonX = Boton("&Cancelar", 290, 55 + fila * 25, 133, null);
             CancelButtonX.DialogResult = DialogResult.Cancel;
-            CancelButtonX.Location = new Point(290, 55 + fila * 25);
-            CancelButtonX.Size = new Size(133, 23);
-            Controls.Add(bPFX);
-            Controls.Add(bForm3);
-            Controls.Add(OkButton);
-            Controls.Add(CancelButtonX);
 
             AcceptButton = OkButton;
             CancelButton = CancelButtonX;

@@ -30,7 +30,7 @@ namespace TELMENO.Tests
             Repo = AppDomain.CurrentDomain.BaseDirectory;
             while (!Directory.Exists(Path.Combine(Repo, "stubs"))) Repo = Path.GetDirectoryName(Repo);
             if (Directory.Exists(Raiz)) Directory.Delete(Raiz, true);
-            Directory.CreateDirectory(Raiz + "/temp".ToUpper());
+            Directory.CreateDirectory(Raiz + "/TEMP");
             Directory.CreateDirectory(Raiz + "/perfil");
             Environment.SetEnvironmentVariable("TEMP", Raiz + "/TEMP");
             Environment.SetEnvironmentVariable("USERPROFILE", Raiz + "/perfil");

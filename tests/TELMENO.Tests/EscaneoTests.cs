@@ -72,6 +72,16 @@ namespace TELMENO.Tests
                 .Cast<Match>().Select(m => Regex.Replace((m.Groups[1].Value + m.Groups[2].Value).Trim(), @"\s+", " ")).ToArray();
         }
 
+        /// <summary>One page with text through Twain.Firmar, as TransferPictures hands it on.</summary>
+        static void Firmar(short horizontal, string tipo)
+        {
+            using (Form1 f = Entorno.AbrirForm1())
+            {
+                ArrayList hojas = Hojas(true);
+                Assert.True(f.tw.Firmar(ref hojas, horizontal, tipo));
+            }
+        }
+
         static string Documentos(Form1 f)
         {
             return Entorno.Campo<Label>(f, "totalFacLabel").Text;
@@ -134,11 +144,7 @@ namespace TELMENO.Tests
         {
             MyGlobals.ssc_horizontal = "1";
             MyGlobals.ssc_rotation = "90";
-            using (Form1 f = Entorno.AbrirForm1())
-            {
-                ArrayList hojas = Hojas(true);
-                Assert.True(f.tw.Firmar(ref hojas, 1, "NOMINA"));
-            }
+            Firmar(1, "NOMINA");
             Assert.Equal(new[] { "0 0 1000 800" }, Paginas_de(Pdfs("ocr\\PRUEBA\\OCR_")[0]));
         }
 
@@ -148,11 +154,7 @@ namespace TELMENO.Tests
             Assert.StartsWith("00", new HTTP_ZENBEVIK().FPBL_HTTP_PRESCAN("CONTRATO"));
             MyGlobals.ssign_path = Entorno.Raiz + "/sig";
             File.WriteAllText(MyGlobals.spfx + ".ini", "REASON    Conforme\nLOCATION  Mataro\nX         30\nY         20\nW         200\nH         80\n");
-            using (Form1 f = Entorno.AbrirForm1())
-            {
-                ArrayList hojas = Hojas(true);
-                Assert.True(f.tw.Firmar(ref hojas, 0, "CONTRATO"));
-            }
+            Firmar(0, "CONTRATO");
             string pdf = Pdfs("sig\\PRUEBA\\SIG_").Single();
             Process p = Process.Start(new ProcessStartInfo("pdfsig", "\"" + pdf + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
             string salida = p.StandardOutput.ReadToEnd();
@@ -169,11 +171,7 @@ namespace TELMENO.Tests
         {
             MyGlobals.ssign = "0";
             MyGlobals.socr_path = "HTTP";
-            using (Form1 f = Entorno.AbrirForm1())
-            {
-                ArrayList hojas = Hojas(true);
-                Assert.True(f.tw.Firmar(ref hojas, 0, "NOMINA"));
-            }
+            Firmar(0, "NOMINA");
             string id = Entorno.Filas("select max(ID) from XW_DOCUMENTOS").Single().TrimEnd('~');
             Assert.Equal("NEWTICKET~NOMINA~N~", Entorno.Filas("select OPE, IDOCU, FIRMADA from XW_DOCUMENTOS where ID = " + id).Single());
             Assert.Single(Pdfs("share\\IN\\GER2\\WEB1_EMP1_" + id + "_"));
@@ -181,11 +179,7 @@ namespace TELMENO.Tests
             new HTTP_ZENBEVIK().FPBL_HTTP_PRESCAN("@FACTURA");
             MyGlobals.socr = "0";
             MyGlobals.ssign_path = "HTTP";
-            using (Form1 f = Entorno.AbrirForm1())
-            {
-                ArrayList hojas = Hojas(true);
-                Assert.True(f.tw.Firmar(ref hojas, 0, "@FACTURA"));
-            }
+            Firmar(0, "@FACTURA");
             id = Entorno.Filas("select max(ID) from XW_DOCUMENTOS").Single().TrimEnd('~');
             Assert.Equal("NEWFACT~S~", Entorno.Filas("select OPE, FIRMADA from XW_DOCUMENTOS where ID = " + id).Single());
             Assert.Single(Pdfs("share\\IN\\FACT\\GER2\\WEB1_EMP1_" + id + "_"));
@@ -203,7 +197,8 @@ namespace TELMENO.Tests
                 Entorno.Campo<CheckBox>(f, "enableFeeder").Checked = true;
                 Entorno.Campo<TextBox>(f, "tSC_PAGFAC").Text = "2";
                 Entorno.Pulsar(f, "ButtonScan_Click");
-                Assert.Equal("0", MyGlobals.ssign + MyGlobals.socr.Replace("0", ""));
+                Assert.Equal("0", MyGlobals.ssign);
+                Assert.Equal("0", MyGlobals.socr);
                 Assert.Equal(3, Directory.GetFiles(Entorno.Raiz, "TEMP\\TELMENO_*.bmp").Length);
                 Assert.Equal(2, f.nfac);
                 Assert.EndsWith(":  2", Documentos(f));
