@@ -15,7 +15,7 @@ namespace WindowsFormsApplication1
         private TextBox tTEST, tSC_PAGFAC, tSC_ROTAR, tSC_IDBLANK, tOCR_PATH, tSIGN_PATH;
         private TextBox tHTTPS_HTTP, tHTTPS_HOST, tHTTPS_USU, tHTTPS_PASS, tPFX, tPFX_KEY;
         private CheckBox kSC_WIA, kSC_EFEEDER, kSC_EDUPLEX, kSC_HORIZON, kSC_TWIMGI, kSC_NOBLANK;
-        private Button OkButton, CancelButtonX, bPFX, bForm3;
+        private Button OkButton, CancelButtonX;
         private int fila = 0;
 
         public Form2()
@@ -47,7 +47,6 @@ namespace WindowsFormsApplication1
             l.Location = new Point(12, 15 + fila * 25);
             l.Size = new Size(210, 20);
             c.Location = new Point(225, 12 + fila * 25);
-            c.Name = etiqueta;
             Controls.Add(l);
             Controls.Add(c);
             fila++;
@@ -94,8 +93,8 @@ namespace WindowsFormsApplication1
             tPFX_KEY = Texto("Contraseña del PFX", MyGlobals.spfx_key);
             tPFX_KEY.PasswordChar = '*';
 
-            bPFX = Boton("Certificado del servidor ...", 12, 20 + fila * 25, 210, bPFX_Click);
-            bForm3 = Boton("Base local ...", 225, 20 + fila * 25, 150, bForm3_Click);
+            Boton("Certificado del servidor ...", 12, 20 + fila * 25, 210, bPFX_Click);
+            Boton("Base local ...", 225, 20 + fila * 25, 150, bForm3_Click);
             OkButton = Boton("&Aceptar", 120, 55 + fila * 25, 133, OkButton_Click);
             CancelButtonX = Boton("&Cancelar", 290, 55 + fila * 25, 133, null);
             CancelButtonX.DialogResult = DialogResult.Cancel;

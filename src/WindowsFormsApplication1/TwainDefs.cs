@@ -21,46 +21,27 @@ namespace WindowsFormsApplication1
     public enum TwDG : int
     {
         Control = 0x0001,
-        Image = 0x0002,
-        Audio = 0x0004
+        Image = 0x0002
     }
 
     public enum TwDAT : short
     {
-        Null = 0x0000,
         Capability = 0x0001,
         Event = 0x0002,
         Identity = 0x0003,
         Parent = 0x0004,
         PendingXfers = 0x0005,
-        SetupMemXfer = 0x0006,
-        SetupFileXfer = 0x0007,
         Status = 0x0008,
         UserInterface = 0x0009,
-        XferGroup = 0x000a,
-        ImageInfo = 0x0101,
-        ImageLayout = 0x0102,
-        ImageMemXfer = 0x0103,
-        ImageNativeXfer = 0x0104,
-        ImageFileXfer = 0x0105
+        ImageNativeXfer = 0x0104
     }
 
     public enum TwMSG : short
     {
-        Null = 0x0000,
         Get = 0x0001,
-        GetCurrent = 0x0002,
         GetDefault = 0x0003,
-        GetFirst = 0x0004,
-        GetNext = 0x0005,
         Set = 0x0006,
         Reset = 0x0007,
-        QuerySupport = 0x0008,
-        XFerReady = 0x0101,
-        CloseDSReq = 0x0102,
-        CloseDSOK = 0x0103,
-        DeviceEvent = 0x0104,
-        CheckStatus = 0x0201,
         OpenDSM = 0x0301,
         CloseDSM = 0x0302,
         OpenDS = 0x0401,
@@ -68,7 +49,6 @@ namespace WindowsFormsApplication1
         UserSelect = 0x0403,
         DisableDS = 0x0501,
         EnableDS = 0x0502,
-        EnableDSUIOnly = 0x0503,
         ProcessEvent = 0x0601,
         EndXfer = 0x0701
     }
@@ -115,14 +95,6 @@ namespace WindowsFormsApplication1
 
     public enum TwCap : short
     {
-        XferCount = 0x0001,
-        ICompression = 0x0100,
-        IPixelType = 0x0101,
-        FeederEnabled = 0x1002,
-        DuplexEnabled = 0x1013,
-        IXResolution = 0x1118,
-        IYResolution = 0x1119,
-        IAutomaticRotate = 0x1152
     }
 
     [StructLayout(LayoutKind.Sequential, Pack = 2, CharSet = CharSet.Ansi)]

@@ -14,7 +14,7 @@ using System.Linq;
 
 namespace WIA
 {
-    public enum WiaDeviceType { UnspecifiedDeviceType = 0, ScannerDeviceType = 1, CameraDeviceType = 2, VideoDeviceType = 3 }
+    public enum WiaDeviceType { UnspecifiedDeviceType = 0 }
 
     public class Property
     {
@@ -26,7 +26,7 @@ namespace WIA
 
     public class Properties : List<Property>
     {
-        public Property Find(int id) => this.First(p => p.PropertyID == id);
+        internal Property Find(int id) => this.First(p => p.PropertyID == id);
     }
 
     public class Vector
@@ -55,7 +55,6 @@ namespace WIA
     {
         readonly Item[] list;
         internal Items(params Item[] items) { list = items; }
-        public int Count => list.Length;
         public Item this[int index] => list[index - 1];
     }
 

@@ -42,7 +42,7 @@ namespace iTextSharp.text
             return new Image { I = i };
         }
         static int Dpi(int encoded, float own) => encoded > 0 ? encoded : own >= 1 ? (int)Math.Round(own) : 72;
-        public int Alignment { get => I.Alignment; set => I.Alignment = value; }
+        public int Alignment { set => I.Alignment = value; }
         public float Width => I.Width;
         public float Height => I.Height;
         public int DpiX => I.DpiX;
@@ -103,8 +103,8 @@ namespace iTextSharp.text.pdf
     {
         internal LP.PdfSignatureAppearance A;
         internal PdfStamper Stamper;
-        public string Reason { get => A.Reason; set => A.Reason = value; }
-        public string Location { get => A.Location; set => A.Location = value; }
+        public string Reason { set => A.Reason = value; }
+        public string Location { set => A.Location = value; }
         public void SetVisibleSignature(Rectangle r, int page, string fieldName) => A.SetVisibleSignature(r.R, page, fieldName);
     }
 
@@ -131,7 +131,7 @@ namespace iTextSharp.text.pdf.security
     using Org.BouncyCastle.X509;
     using iTextSharp.text.pdf;
 
-    public enum CryptoStandard { CMS, CADES }
+    public enum CryptoStandard { CMS }
 
     public static class DigestAlgorithms { public const string SHA256 = "SHA-256"; }
 
@@ -179,8 +179,7 @@ namespace iTextSharp.text.pdf.security
         {
             var certs = chain.Select(c => new bc2::Org.BouncyCastle.X509.X509Certificate(c.GetEncoded())).ToList();
             sap.Stamper.Closed = true;
-            LS.MakeSignature.SignDetached(sap.A, new Adapter { E = externalSignature }, certs, null, null, null, estimatedSize,
-                sigtype == CryptoStandard.CMS ? LS.CryptoStandard.Cms : LS.CryptoStandard.Cades);
+            LS.MakeSignature.SignDetached(sap.A, new Adapter { E = externalSignature }, certs, null, null, null, estimatedSize, LS.CryptoStandard.Cms);
         }
     }
 }
