@@ -79,7 +79,7 @@ namespace WindowsFormsApplication1
                                 if (w_texLIST[w_li].Length > 0)
                                 {
                                     w_texLINE = w_texLIST[w_li].Split('~');
-                                    if (w_texLINE.Length > 1)
+                                    if (w_texLINE.Length > 2)
                                     {
                                         w_cad = w_texLINE[0].Trim() + " | ";
                                         w_cad = w_cad + w_texLINE[1].Trim() + " | ";

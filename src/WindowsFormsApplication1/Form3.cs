@@ -58,14 +58,14 @@ namespace WindowsFormsApplication1
      // Abre el archivo
 	   StreamWriter mydata = new StreamWriter(sfile);
        mydata.WriteLine("@echo off");
-	   mydata.WriteLine("set BASE=" + sbase);    
+	   mydata.WriteLine("set \"BASE=" + sbase + "\"");    
 	  
 	     
 		
 		 if (kUSU.Checked)
-		  mydata.WriteLine("call " + sbase + "\\basico\\lsc_gers.bat " + tUSER.Text + "  " + tPASSWORD.Text);
+		  mydata.WriteLine("call \"" + sbase + "\\basico\\lsc_gers.bat\" " + tUSER.Text + "  " + tPASSWORD.Text);
 		 else
-		  mydata.WriteLine("call " + sbase + "\\basico\\lsc_gers.bat");
+		  mydata.WriteLine("call \"" + sbase + "\\basico\\lsc_gers.bat\"");
 		 
 		mydata.WriteLine("exit");
 	    mydata.Close();
@@ -79,8 +79,8 @@ namespace WindowsFormsApplication1
        p.StartInfo.RedirectStandardOutput = true;
        p.StartInfo.FileName = sfile;
        p.Start();
-       p.WaitForExit();
 	   sb = p.StandardOutput.ReadToEnd();
+       p.WaitForExit();
 	   MessageBox.Show(sb);   
      }
 
@@ -88,6 +88,7 @@ namespace WindowsFormsApplication1
      {
        MessageBox.Show(err.ToString());
      }
+	   if (File.Exists(sfile)) File.Delete(sfile);
 	 
 	   this.Enabled=true;
 
@@ -119,7 +120,7 @@ namespace WindowsFormsApplication1
        p.StartInfo.FileName = sfile;
 
        p.Start();
-	   
+	   p.Dispose();
      
      }
 
@@ -151,8 +152,8 @@ namespace WindowsFormsApplication1
        p.StartInfo.RedirectStandardOutput = true;
        p.StartInfo.FileName = sfile;
        p.Start();
-       p.WaitForExit();
 	   sb = p.StandardOutput.ReadToEnd();
+       p.WaitForExit();
 	   MessageBox.Show(sb);   
 
 
@@ -184,7 +185,7 @@ namespace WindowsFormsApplication1
 		void bINI_Click(object sender, EventArgs e)
 		{
 		string sfile = sbase + "\\basico\\gers_ini.bat";
-		string sprg="notepad " + sbase + "\\basico\\entorno.ini";
+		string sprg="notepad \"" + sbase + "\\basico\\entorno.ini\"";
 		this.Enabled=false;
      try
      {
@@ -203,7 +204,7 @@ namespace WindowsFormsApplication1
        p.StartInfo.RedirectStandardOutput = true;
        p.StartInfo.FileName = sfile;
        p.Start();
-	   
+	   p.Dispose();
 	   }
 
      catch (Exception err)

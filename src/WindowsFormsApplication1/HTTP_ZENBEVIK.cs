@@ -39,8 +39,8 @@ namespace WindowsFormsApplication1
                 W_http_sql = W_http_sql + "&gerini=" + w_gerini;
                 W_http_sql = W_http_sql + "&web=" + w_web;
                 W_http_sql = W_http_sql + "&empresa=" + w_empresa;
-                W_http_sql = W_http_sql + "&user=" + w_mail;
-                W_http_sql = W_http_sql + "&passwd=" + w_pwd;
+                W_http_sql = W_http_sql + "&user=" + Uri.EscapeDataString(w_mail);
+                W_http_sql = W_http_sql + "&passwd=" + Uri.EscapeDataString(w_pwd);
                 W_http_sql += "&version=20180305";
 
                 W_debug = "020";
@@ -104,15 +104,15 @@ namespace WindowsFormsApplication1
                 W_debug = "010";
                 MyGlobals.WTrace(MethodBase.GetCurrentMethod().Name, "w_debug(" + W_debug + ")");
 
-                W_http_sql = MyGlobals.sftp_http + "?ope=SQL&para=" + W_sql;
+                W_http_sql = MyGlobals.sftp_http + "?ope=SQL&para=" + Uri.EscapeDataString(W_sql);
                 W_http_sql = W_http_sql + "&gerini=" + PBL_GERINI;
                 if (W_sql.Substring(0, 1) != "*")
                 {
                     W_http_sql = W_http_sql + "&web=" + PBL_WEB;
                     W_http_sql = W_http_sql + "&empresa=" + PBL_EMPRESA;
                 }
-                W_http_sql = W_http_sql + "&user=" + PBL_MAIL;
-                W_http_sql = W_http_sql + "&passwd=" + PBL_PASS;
+                W_http_sql = W_http_sql + "&user=" + Uri.EscapeDataString(PBL_MAIL);
+                W_http_sql = W_http_sql + "&passwd=" + Uri.EscapeDataString(PBL_PASS);
 
                 W_debug = "020";
                 WebRequest wrequest = WebRequest.Create(W_http_sql);
@@ -151,12 +151,12 @@ namespace WindowsFormsApplication1
                 W_debug = "010";
                 MyGlobals.WTrace(MethodBase.GetCurrentMethod().Name, "w_debug(" + W_debug + ")");
 
-                string W_http_sql = MyGlobals.sftp_http + "?ope=SQL&para=" + W_var;
+                string W_http_sql = MyGlobals.sftp_http + "?ope=SQL&para=" + Uri.EscapeDataString(W_var);
                 W_http_sql = W_http_sql + "&gerini=" + PBL_GERINI;
                 W_http_sql = W_http_sql + "&web=" + PBL_WEB;
                 W_http_sql = W_http_sql + "&empresa=" + PBL_EMPRESA;
-                W_http_sql = W_http_sql + "&user=" + PBL_MAIL;
-                W_http_sql = W_http_sql + "&passwd=" + PBL_PASS;
+                W_http_sql = W_http_sql + "&user=" + Uri.EscapeDataString(PBL_MAIL);
+                W_http_sql = W_http_sql + "&passwd=" + Uri.EscapeDataString(PBL_PASS);
 
                 W_debug = "020";
                 WebRequest wrequest = WebRequest.Create(W_http_sql);
@@ -200,8 +200,8 @@ namespace WindowsFormsApplication1
                 W_http_sql = W_http_sql + "&gerini=" + PBL_GERINI;
                 W_http_sql = W_http_sql + "&web=" + PBL_WEB;
                 W_http_sql = W_http_sql + "&empresa=" + PBL_EMPRESA;
-                W_http_sql = W_http_sql + "&user=" + PBL_MAIL;
-                W_http_sql = W_http_sql + "&passwd=" + PBL_PASS;
+                W_http_sql = W_http_sql + "&user=" + Uri.EscapeDataString(PBL_MAIL);
+                W_http_sql = W_http_sql + "&passwd=" + Uri.EscapeDataString(PBL_PASS);
 
                 W_debug = "020";
                 WebRequest wrequest = WebRequest.Create(W_http_sql);
@@ -387,7 +387,7 @@ namespace WindowsFormsApplication1
                         W_ftp = W_ftp + " -u " + MyGlobals.sftp_usu;
                         W_ftp = W_ftp + " -p " + MyGlobals.sftp_pass;
                         if (wport.Length > 0) W_ftp = W_ftp + " -P " + wport;
-                        W_ftp = W_ftp + " -C " + worig + " \"" + W_pdf + "\" /IN/" + car + W_filename + "\"";
+                        W_ftp = W_ftp + " -C " + worig + " \"" + W_pdf + "\" \"/IN/" + car + W_filename + "\"";
 
                         if (ssc_tipodoc == "@FACTURA") car = "FACT";
                         string wnombrebat;
@@ -425,12 +425,12 @@ namespace WindowsFormsApplication1
                         if (MyGlobals.test != "1")
                         {
                             scriptFile.WriteLine("call del \"" + W_pdf + "\"");
-                            scriptFile.WriteLine("call del \"" + wnombrebat + "\"");
 
                         }
                         scriptFile.WriteLine("goto FINAL");
                         scriptFile.WriteLine("");
                         scriptFile.WriteLine(":FINAL");
+                        scriptFile.WriteLine("call del \"" + wnombrebat + "\"");
                         scriptFile.Close();
 
                         W_ftp = "\"CMD\" /C \"" + wnombrebat + "\"";
@@ -466,8 +466,8 @@ namespace WindowsFormsApplication1
                 W_http_sql = W_http_sql + "&gerini=" + PBL_GERINI;
                 W_http_sql = W_http_sql + "&web=" + PBL_WEB;
                 W_http_sql = W_http_sql + "&empresa=" + PBL_EMPRESA;
-                W_http_sql = W_http_sql + "&user=" + PBL_MAIL;
-                W_http_sql = W_http_sql + "&passwd=" + PBL_PASS;
+                W_http_sql = W_http_sql + "&user=" + Uri.EscapeDataString(PBL_MAIL);
+                W_http_sql = W_http_sql + "&passwd=" + Uri.EscapeDataString(PBL_PASS);
 
                 W_http_sql = W_http_sql + "&idocu=" + ssc_tipodoc;
                 W_http_sql = W_http_sql + "&dir1=ZENBEVIK" + "&dir2=" + PBL_USU + "&dir3=" + ssc_tipodoc + "&dir4=@LOADING";
@@ -534,8 +534,8 @@ namespace WindowsFormsApplication1
                 W_http_sql = W_http_sql + "&gerini=" + PBL_GERINI;
                 W_http_sql = W_http_sql + "&web=" + PBL_WEB;
                 W_http_sql = W_http_sql + "&empresa=" + PBL_EMPRESA;
-                W_http_sql = W_http_sql + "&user=" + PBL_MAIL;
-                W_http_sql = W_http_sql + "&passwd=" + PBL_PASS;
+                W_http_sql = W_http_sql + "&user=" + Uri.EscapeDataString(PBL_MAIL);
+                W_http_sql = W_http_sql + "&passwd=" + Uri.EscapeDataString(PBL_PASS);
 
                 W_http_sql = W_http_sql + "&idocu=" + ssc_tipodoc;
                 W_http_sql = W_http_sql + "&para=" + MyGlobals.sftp_usu;
@@ -564,7 +564,7 @@ namespace WindowsFormsApplication1
                         {
                             W_ELEMEN = W_ELEMENTOS[i];
                             string[] wcampo_argument;
-                            wcampo_argument = W_ELEMEN.Split("=".ToCharArray());
+                            wcampo_argument = W_ELEMEN.Split("=".ToCharArray(), 2);
                             if (wcampo_argument.Length >= 2)
                             {
                                 if (wcampo_argument[0] == "IMAGEN_DPI") W_ssign_dpi = wcampo_argument[1].Trim();
@@ -666,7 +666,6 @@ namespace WindowsFormsApplication1
                 W_sql = W_sql + " where WEB = '" + PBL_WEB.Replace("'", "''") + "'";
                 W_sql = W_sql + "   and EMPRESA = '" + PBL_EMPRESA.Replace("'", "''") + "'";
                 W_sql = W_sql + "   and EMAIL = '" + PBL_MAIL.Replace("'", "''") + "'";
-                W_sql += " order by WEB, EMPRESA";
                 W_resultado = FPBL_HTTP_Sql(W_sql.Trim());
             }
             catch (Exception ex)

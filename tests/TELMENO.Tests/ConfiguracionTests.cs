@@ -126,6 +126,19 @@ namespace TELMENO.Tests
         }
 
         [Fact]
+        public void Form3_crear_servicio_no_deja_la_clave_en_TEMP()
+        {
+            using (Form3 f = new Form3())
+            {
+                f.Show();
+                Entorno.Campo<CheckBox>(f, "kUSU").Checked = true;
+                Entorno.Campo<TextBox>(f, "tPASSWORD").Text = "secreta";
+                Entorno.Responder(DialogResult.OK, () => Entorno.Pulsar(f, "OkButton_Click"));
+            }
+            Assert.False(File.Exists(Entorno.Raiz + "/TEMP\\lsc.bat"));
+        }
+
+        [Fact]
         public void Traza_en_TELMENO_log_con_TEST_1_desde_la_configuracion_avanzada()
         {
             Entorno.Conectar("luis@telmeno.test", "clave2");

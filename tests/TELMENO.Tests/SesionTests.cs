@@ -35,6 +35,27 @@ namespace TELMENO.Tests
             Assert.Equal("MAIL      ana@telmeno.test", File.ReadAllText(MailIni).Trim());
             Assert.Equal("WEB1", HTTP_ZENBEVIK.PBL_WEB);
             Assert.Equal("ANA", MyGlobals.USU);
+
+            // Una clave con & y # llega entera al servidor, en la conexión y en las consultas
+            Entorno.Filas("insert into XW_USUARIOS values ('GER3', 'WEB3', 'EMP3', 'EVA', 'eva@telmeno.test', 'eva&1#')");
+            var textos = Entorno.Responder(DialogResult.OK, () =>
+            {
+                using (Fo_HTTP_Login f = new Fo_HTTP_Login())
+                {
+                    f.Show();
+                    Entorno.Campo<TextBox>(f, "tMAIL").Text = "eva@telmeno.test";
+                    Entorno.Campo<TextBox>(f, "tPASSWORD").Text = "eva&1#";
+                    Entorno.Llamar(f, "FConnecta");
+                    Assert.Equal(DialogResult.OK, f.DialogResult);
+                }
+                using (Fo_HTTP_Login_WEB f = new Fo_HTTP_Login_WEB(HTTP_ZENBEVIK.PBL_MAIL))
+                {
+                    f.Show();
+                    Assert.Equal("OK", f.sreturn);
+                }
+            });
+            Assert.Empty(textos);
+            Assert.Equal("EMP3", MyGlobals.EMPRESA);
         }
 
         [Fact]
