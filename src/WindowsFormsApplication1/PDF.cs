@@ -22,7 +22,7 @@ namespace WindowsFormsApplication1
 {
     public static class PDF
     {
-        public static void SignHashed(MemoryStream pdfData, string destinationPath, X509Certificate2 Certificate, string reason, string location, bool AddVisibleSign, string src)
+        public static void SignHashed(MemoryStream pdfData, string destinationPath, X509Certificate2 Certificate, string reason, string location, bool AddVisibleSign, ref string src)
         {
             MyGlobals.WTrace(MethodBase.GetCurrentMethod().Name, " | Inicio");
             string w_debug = "";
@@ -67,8 +67,8 @@ namespace WindowsFormsApplication1
 
 
                 w_debug = "0120";
-                MyGlobals.WTrace(MethodBase.GetCurrentMethod().Name, " | go | pdfData.GetBuffer");
-                byte[] buff = pdfData.GetBuffer();
+                MyGlobals.WTrace(MethodBase.GetCurrentMethod().Name, " | go | pdfData.ToArray");
+                byte[] buff = pdfData.ToArray();
                 reader = new PdfReader(buff);
                 
                 MyGlobals.WTrace(MethodBase.GetCurrentMethod().Name, " | go | FileStream(" + destinationPath + ")");
@@ -92,19 +92,21 @@ namespace WindowsFormsApplication1
                             float posY = 10;
                             float posW = 170;
                             float posH = 60;
-                            StreamReader arch = new StreamReader(spfx_ini);
-                            while ((line = arch.ReadLine()) != null)
+                            using (StreamReader arch = new StreamReader(spfx_ini))
                             {
-                                MyGlobals.WTrace(MethodBase.GetCurrentMethod().Name, "line(" + line + ")");
-                                line = line.PadRight(10);
-                                if (line.Substring(0, 10).Trim() == "REASON") reason = line.Substring(10).Trim();
-                                if (line.Substring(0, 10).Trim() == "LOCATION") location = line.Substring(10).Trim();
-                                if (line.Substring(0, 10).Trim() == "X") posX = Convert.ToInt32(line.Substring(10).Trim());
-                                if (line.Substring(0, 10).Trim() == "Y") posY = Convert.ToInt32(line.Substring(10).Trim());
-                                if (line.Substring(0, 10).Trim() == "W") posW = Convert.ToInt32(line.Substring(10).Trim());
-                                if (line.Substring(0, 10).Trim() == "H") posH = Convert.ToInt32(line.Substring(10).Trim());
+                                while ((line = arch.ReadLine()) != null)
+                                {
+                                    MyGlobals.WTrace(MethodBase.GetCurrentMethod().Name, "line(" + line + ")");
+                                    line = line.PadRight(10);
+                                    if (line.Substring(0, 10).Trim() == "REASON") reason = line.Substring(10).Trim();
+                                    if (line.Substring(0, 10).Trim() == "LOCATION") location = line.Substring(10).Trim();
+                                    if (line.Substring(0, 10).Trim() == "X") posX = Convert.ToInt32(line.Substring(10).Trim());
+                                    if (line.Substring(0, 10).Trim() == "Y") posY = Convert.ToInt32(line.Substring(10).Trim());
+                                    if (line.Substring(0, 10).Trim() == "W") posW = Convert.ToInt32(line.Substring(10).Trim());
+                                    if (line.Substring(0, 10).Trim() == "H") posH = Convert.ToInt32(line.Substring(10).Trim());
+                                }
+                                arch.Close();
                             }
-                            arch.Close();
 
                             signatureAppearance.Reason = reason;
                             signatureAppearance.Location = location;

@@ -751,6 +751,8 @@ namespace WindowsFormsApplication1
                     }
                     bis_imagen_en_blanco = false;
                     IsBlank(ref bis_imagen_en_blanco, ref bitmap, bitmaps.Count);
+                    if (entrada_bitmaps_in is String)
+                        bitmap.Dispose();
 
                     __LINE__ = "160";
                     MyGlobals.WTrace(MethodBase.GetCurrentMethod().Name, "w_debug(" + __LINE__ + ") - iimg(" + iconta_bitmap_bucle + ") - AFTER - IsBlank - count_bitmaps_in(" + count_bitmaps_in + ")");
@@ -1097,6 +1099,7 @@ namespace WindowsFormsApplication1
             System.Drawing.Imaging.ImageCodecInfo codec;
             System.Drawing.Imaging.EncoderParameters parameters;
             MemoryStream mswrk_socr, mswrk_sign;
+            System.IO.FileStream fs_socr = null, fs_sign = null;
             System.Drawing.Bitmap         myBitmap;
             float pic_w, pic_h;
 
@@ -1202,7 +1205,7 @@ namespace WindowsFormsApplication1
                 {
                     Document pdfDoc_socr = new Document();
                     PdfWriter pdfWriter_socr = PdfWriter.GetInstance(pdfDoc_socr
-                        , new System.IO.FileStream(strFilePdf_run, System.IO.FileMode.OpenOrCreate));
+                        , fs_socr = new System.IO.FileStream(strFilePdf_run, System.IO.FileMode.OpenOrCreate));
                     pdfDoc_socr.Open();
                     pdfDoc_socr.AddTitle(MyGlobals.sh_refid);
                     pdfDoc_socr.AddAuthor(MyGlobals.sh_version);
@@ -1341,8 +1344,8 @@ namespace WindowsFormsApplication1
                                 parameters.Dispose();
                         }
                         if (Bitmap_wrk1 != null 
-                            && (entrada_bitmaps is Bitmap)
-                            && !(MyGlobals.ssign == "1" && MyGlobals.ssign_path != "")
+                            && ((entrada_bitmaps is String)
+                            || !(MyGlobals.ssign == "1" && MyGlobals.ssign_path != ""))
                             ) {
                             Bitmap_wrk1.Dispose();
                         }
@@ -1386,6 +1389,8 @@ namespace WindowsFormsApplication1
                 {
                     MyGlobals.WTrace(MethodBase.GetCurrentMethod().Name, " | Error | ex.Message(" + ex.Message + ")");
                     MessageBox.Show("Form1.cs(Firmar)" + ex.Message, "Error! Firmar(2) - w_debug(" + __LINE__ + ")", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                    if (fs_socr != null)
+                        fs_socr.Close();
                 }
             }
             //FILEPDF-TMP-2-FILE-PDF*FIN
@@ -1488,7 +1493,7 @@ namespace WindowsFormsApplication1
                     {
                         pdfDoc_sign = new Document();
                         pdfWriter_sign = PdfWriter.GetInstance(pdfDoc_sign
-                            , new System.IO.FileStream(strFilePdf_run, System.IO.FileMode.OpenOrCreate));
+                            , fs_sign = new System.IO.FileStream(strFilePdf_run, System.IO.FileMode.OpenOrCreate));
                     }
                     pdfDoc_sign.Open();
                     pdfDoc_sign.AddAuthor(MyGlobals.sh_version);
@@ -1674,7 +1679,7 @@ namespace WindowsFormsApplication1
 
                             MyGlobals.WTrace(MethodBase.GetCurrentMethod().Name, " | objCert | go. PDF.SignHashed");
 
-                            PDF.SignHashed(mswrk_pdf_sign, strFilePdf_run, objCert, "Pruebas", "Mataro", false, src);
+                            PDF.SignHashed(mswrk_pdf_sign, strFilePdf_run, objCert, "Pruebas", "Mataro", false, ref src);
 
                             MyGlobals.WTrace(MethodBase.GetCurrentMethod().Name, " | objCert | return. PDF.SignHashed | src(" + src + ")");
 
@@ -1718,6 +1723,8 @@ namespace WindowsFormsApplication1
                 {
                     MyGlobals.WTrace(MethodBase.GetCurrentMethod().Name, " | Error | ex.Message(" + ex.Message + ")");
                     MessageBox.Show("Form1.cs(Firmar)" + ex.Message, "Error! Firmar(5) - w_debug(" + __LINE__ + ")", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                    if (fs_sign != null)
+                        fs_sign.Close();
                 }
             }
             __LINE__ = "1110";
@@ -2023,7 +2030,7 @@ namespace WindowsFormsApplication1
                 MyGlobals.WTrace(MethodBase.GetCurrentMethod().Name, " (IsBlank) | i(" + i + ") | Rectangle-60"
                     + " | go new Bitmap b | section.Width(" + section.Width + "), section.Height(" + section.Height + ")");
 
-                Bitmap b = new Bitmap(section.Width, section.Height);
+                Bitmap b = new Bitmap(section.Width, section.Height, PixelFormat.Format24bppRgb);
                 b.SetResolution(a.HorizontalResolution, a.VerticalResolution);
                 MyGlobals.WTrace(MethodBase.GetCurrentMethod().Name, " (IsBlank) | i(" + i + ") | Rectangle-70 | go Graphics g");
                 Graphics g = Graphics.FromImage(b);

@@ -120,7 +120,7 @@ namespace WindowsFormsApplication1
                 return false;
             }
 
-            if ((Convert.ToUInt32(p1.Value) & 1) != 0)
+            if (p1 != null && p2 != null && (Convert.ToUInt32(p1.Value) & 1) != 0)
                 return (Convert.ToUInt32(p2.Value) & 1) != 0;
             else
             {

@@ -637,7 +637,7 @@ namespace WindowsFormsApplication1
                     {
                         X509KeyUsageExtension ext = (X509KeyUsageExtension)extension;
                         Type type = ext.KeyUsages.GetType();
-                        if (Enum.IsDefined(type, X509KeyUsageFlags.DigitalSignature))
+                        if ((ext.KeyUsages & X509KeyUsageFlags.DigitalSignature) != 0)
                         {
                             // The add runs once for each matching extension found on the
                             // certificate.

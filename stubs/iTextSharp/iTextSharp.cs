@@ -89,13 +89,7 @@ namespace iTextSharp.text.pdf
     public class PdfReader
     {
         internal readonly LP.PdfReader R;
-        // Accepts a MemoryStream.GetBuffer() array: zero bytes after %%EOF are dropped.
-        public PdfReader(byte[] pdf)
-        {
-            int n = pdf.Length;
-            while (n > 0 && pdf[n - 1] == 0) n--;
-            R = new LP.PdfReader(n == pdf.Length ? pdf : pdf.Take(n).ToArray());
-        }
+        public PdfReader(byte[] pdf) { R = new LP.PdfReader(pdf); }
         public void Close() => R.Close();
     }
 

@@ -122,6 +122,15 @@ namespace TELMENO.Tests
             Assert.Equal(new[] { "0 0 800 1000", "0 0 800 1000" }, Paginas_de(ocr[0]));
             Assert.Single(Paginas_de(ocr[1]));
             Assert.Equal(2, Pdfs("sig\\PRUEBA\\SIG_").Length);
+
+            // Una hoja gris claro sin tinta también es blanca
+            Bitmap gris = Pagina(false);
+            using (Graphics g = Graphics.FromImage(gris)) g.Clear(Color.FromArgb(230, 230, 230));
+            using (Form1 f = Entorno.AbrirForm1())
+            {
+                Assert.True(f.tw.TransferPictures(new ArrayList { Pagina(true), gris, Pagina(true) }, 0, 1, 0, 0, "NOMINA", 0, 0));
+                Assert.Equal(2, f.nfac);
+            }
         }
 
         [Fact]
@@ -164,6 +173,20 @@ namespace TELMENO.Tests
             string texto = Encoding.GetEncoding("iso-8859-1").GetString(File.ReadAllBytes(pdf));
             Assert.Contains("Conforme", texto);
             Assert.Matches(@"/Rect\s*\[\s*30\S*\s+20\S*\s+200\S*\s+80", texto);
+
+            // Un ajuste que no es un número: la firma falla y se avisa
+            File.WriteAllText(MyGlobals.spfx + ".ini", "X         30,5\n");
+            var textos = Entorno.Responder(DialogResult.OK, () => Firmar(0, "CONTRATO"));
+            Assert.Contains(textos, t => t.Contains("PDF.SignHashed"));
+        }
+
+        [Fact]
+        public void Escaner_wia_sin_estado_del_alimentador_no_da_mas_paginas()
+        {
+            PaginasEnCarpeta(true, true);
+            WIA.Device d = new WIA.CommonDialog().ShowSelectDevice(WIA.WiaDeviceType.UnspecifiedDeviceType, true, false);
+            d.Properties.RemoveAll(p => p.PropertyID == 3087 || p.PropertyID == 3088);
+            Assert.False((bool)Entorno.Llamar(new WiaWrapper(), "HasMorePages", d));
         }
 
         [Fact]

@@ -1,6 +1,8 @@
 // Jobs from sign-in to the certificate download, against the stand-in server of stubs/server.
+using System;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography.X509Certificates;
 using System.Windows.Forms;
 using WindowsFormsApplication1;
 using Xunit;
@@ -185,6 +187,35 @@ namespace TELMENO.Tests
                 d.Show();
                 Entorno.Pulsar(d, "OkButton_Click");
                 Assert.Equal("99", MyGlobals.sreturn);
+            }
+        }
+
+        [Fact]
+        public void Almacen_personal_ofrece_solo_certificados_de_firma_digital()
+        {
+            X509Certificate2 firma = new X509Certificate2(new X509Certificate2(Entorno.Repo + "/stubs/server/firma.pfx", "telmeno").RawData);
+            // Autofirmado con uso de clave keyEncipherment, sin digitalSignature
+            X509Certificate2 cifrado = new X509Certificate2(Convert.FromBase64String(
+                "MIIBqTCCAU+gAwIBAgIUcx/jLeIARKIdSQUZu6vjt3Q66DEwCgYIKoZIzj0EAwIwITEfMB0GA1UEAwwWUHJ1ZWJhIGtleUVuY2lwaGVybWVudDAgFw0yNjEy" +
+                "MTgxNDQ4MzBaGA8yMTI2MTEyNDE0NDgzMFowITEfMB0GA1UEAwwWUHJ1ZWJhIGtleUVuY2lwaGVybWVudDBZMBMGByqGSM49AgEGCCqGSM49AwEHA0IABKmw" +
+                "k4HHbGjDdhGiw7eB+Gu5EVUCZJu5FLNSHUSb1WNbYLA52cipVIxfUgqnhUdlarEf+zzJaf1wZbw8bTdJTBajYzBhMB0GA1UdDgQWBBSxQCmm8ywUhFJT7KCQ" +
+                "dIxwfB0OETAfBgNVHSMEGDAWgBSxQCmm8ywUhFJT7KCQdIxwfB0OETAPBgNVHRMBAf8EBTADAQH/MA4GA1UdDwEB/wQEAwIFIDAKBggqhkjOPQQDAgNIADBF" +
+                "AiByK7wmbPMr6Lb4+UwvzYOHJAp/m1TmCeWGreJ6N9AZvwIhAOav1Rim0a8wf8HokVh5cnQMYRltcaspr5AoQ3YTlKtQ"));
+            X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
+            store.Open(OpenFlags.ReadWrite);
+            store.Add(firma);
+            store.Add(cifrado);
+            try
+            {
+                var huellas = MyGlobals.GetAll().Cast<X509Certificate2>().Select(c => c.Thumbprint).ToList();
+                Assert.Contains(firma.Thumbprint, huellas);
+                Assert.DoesNotContain(cifrado.Thumbprint, huellas);
+            }
+            finally
+            {
+                store.Remove(firma);
+                store.Remove(cifrado);
+                store.Close();
             }
         }
 
