@@ -636,7 +636,6 @@ namespace WindowsFormsApplication1
                     if (extension.Oid.Value == "2.5.29.15")
                     {
                         X509KeyUsageExtension ext = (X509KeyUsageExtension)extension;
-                        Type type = ext.KeyUsages.GetType();
                         if ((ext.KeyUsages & X509KeyUsageFlags.DigitalSignature) != 0)
                         {
                             // The add runs once for each matching extension found on the
