@@ -1074,7 +1074,6 @@ namespace WindowsFormsApplication1
             {
                 MyGlobals.WTrace(MethodBase.GetCurrentMethod().Name, "w_debug(" + w_debug + ") -rc(" + rc + ") != TwRC.Success");
                 
-                CloseSrc();
                 return false;
             }
             MyGlobals.WTrace(MethodBase.GetCurrentMethod().Name
