@@ -110,7 +110,7 @@ namespace WindowsFormsApplication1
 
                             signatureAppearance.Reason = reason;
                             signatureAppearance.Location = location;
-                            signatureAppearance.SetVisibleSignature(new Rectangle(posX, posY, posW, posH), 1, "Lornemex-Vendor");
+                            signatureAppearance.SetVisibleSignature(new Rectangle(posX, posY, posX + posW, posY + posH), 1, "Lornemex-Vendor");
                         }
 
                         w_debug = "0220";

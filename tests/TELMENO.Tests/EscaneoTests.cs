@@ -172,7 +172,7 @@ namespace TELMENO.Tests
             Assert.Contains("Firma Pruebas", salida);
             string texto = Encoding.GetEncoding("iso-8859-1").GetString(File.ReadAllBytes(pdf));
             Assert.Contains("Conforme", texto);
-            Assert.Matches(@"/Rect\s*\[\s*30\S*\s+20\S*\s+200\S*\s+80", texto);
+            Assert.Matches(@"/Rect\s*\[\s*30\S*\s+20\S*\s+230\S*\s+100", texto);
 
             // Un ajuste que no es un número: la firma falla y se avisa
             File.WriteAllText(MyGlobals.spfx + ".ini", "X         30,5\n");
