@@ -346,6 +346,8 @@ namespace WindowsFormsApplication1
                     {
                         W_doc_idunico = W_array[1];
                     }
+                    else
+                        MessageBox.Show(W_resultado);
                 }
 
                 if (W_doc_idunico.Length != 0)
