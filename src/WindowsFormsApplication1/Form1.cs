@@ -19,24 +19,24 @@ namespace WindowsFormsApplication1 {
         }
         // Passes each window message to the Twain source and records the resulting command
         public bool PreFilterMessage(ref System.Windows.Forms.Message m) {
-            TwainCommand tc2;
-            tc2 = tw.PassMessage(ref m);
-            if (tc2 == TwainCommand.Not || tc2 == TwainCommand.Null) {
+            TwainCommand cmd;
+            cmd = tw.PassMessage(ref m);
+            if (cmd == TwainCommand.Not || cmd == TwainCommand.Null) {
                 return false;
             }
-            MyGlobals.WTrace(System.Reflection.MethodBase.GetCurrentMethod().Name, "PassMessage-return : tc2(" + tc2 + ")");
-            tw.xxx = tc2;
-            if (tc2 == TwainCommand.TransferReady) {
-                MyGlobals.WTrace(System.Reflection.MethodBase.GetCurrentMethod().Name, "PassMessage-return xxx(TwainCommand.TransferReady)");
+            MyGlobals.WTrace(System.Reflection.MethodBase.GetCurrentMethod().Name, "PassMessage-return : cmd(" + cmd + ")");
+            tw.lastCommand = cmd;
+            if (cmd == TwainCommand.TransferReady) {
+                MyGlobals.WTrace(System.Reflection.MethodBase.GetCurrentMethod().Name, "PassMessage-return lastCommand(TwainCommand.TransferReady)");
             }
-            if (tc2 == TwainCommand.CloseOk) {
-                MyGlobals.WTrace(System.Reflection.MethodBase.GetCurrentMethod().Name, "PassMessage-return xxx(TwainCommand.CloseOk)");
+            if (cmd == TwainCommand.CloseOk) {
+                MyGlobals.WTrace(System.Reflection.MethodBase.GetCurrentMethod().Name, "PassMessage-return lastCommand(TwainCommand.CloseOk)");
             }
-            if (tc2 == TwainCommand.CloseRequest) {
-                MyGlobals.WTrace(System.Reflection.MethodBase.GetCurrentMethod().Name, "PassMessage-return xxx(TwainCommand.CloseRequest)");
+            if (cmd == TwainCommand.CloseRequest) {
+                MyGlobals.WTrace(System.Reflection.MethodBase.GetCurrentMethod().Name, "PassMessage-return lastCommand(TwainCommand.CloseRequest)");
             }
-            if (tc2 == TwainCommand.DeviceEvent) {
-                MyGlobals.WTrace(System.Reflection.MethodBase.GetCurrentMethod().Name, "PassMessage-return xxx(TwainCommand.DeviceEvent)");
+            if (cmd == TwainCommand.DeviceEvent) {
+                MyGlobals.WTrace(System.Reflection.MethodBase.GetCurrentMethod().Name, "PassMessage-return lastCommand(TwainCommand.DeviceEvent)");
             }
             return true;
         }

@@ -21,7 +21,7 @@ namespace WindowsFormsApplication1
     {
         private const short CountryUSA = 1;
         private const short LanguageUSA = 13;
-        public TwainCommand xxx;
+        public TwainCommand lastCommand;
         private IntPtr hwnd;
         private TwIdentity appid;
         public TwIdentity srcds;
@@ -402,7 +402,7 @@ namespace WindowsFormsApplication1
                     formprogreso = new Form4();
                     formprogreso.Show();
                 }
-                this.xxx = TwainCommand.Null;
+                this.lastCommand = TwainCommand.Null;
                 ver_DSstatus("Acquire() - Caps-After");
                 ver_DSstatus("Acquire() - DSuserif-before");
                 twrc = Twain.DSuserif(this.appid, this.srcds, TwDG.Control, TwDAT.UserInterface, TwMSG.EnableDS, guif);
@@ -433,8 +433,8 @@ namespace WindowsFormsApplication1
                 for (int i = 0; i < 20; i++)
                 {
                     Application.DoEvents();
-                    MyGlobals.WTrace(MethodBase.GetCurrentMethod().Name, "After-DSuserif-EnableDS xxx(" + xxx + "), i(" + i + ")");
-                    if (this.xxx == TwainCommand.TransferReady)
+                    MyGlobals.WTrace(MethodBase.GetCurrentMethod().Name, "After-DSuserif-EnableDS lastCommand(" + lastCommand + "), i(" + i + ")");
+                    if (this.lastCommand == TwainCommand.TransferReady)
                         break;
                     
                     Thread.Sleep(250);
