@@ -102,8 +102,8 @@ namespace WindowsFormsApplication1
             this.appid.Id = IntPtr.Zero;
             this.appid.Version.MajorNum = 1;
             this.appid.Version.MinorNum = 1;
-            this.appid.Version.Language = 13;
-            this.appid.Version.Country = 1;
+            this.appid.Version.Language = LanguageUSA;
+            this.appid.Version.Country = CountryUSA;
             this.appid.Version.Info = "HZENBEVIK2";
             this.appid.ProtocolMajor = 1;
             this.appid.ProtocolMinor = 9;
@@ -113,7 +113,7 @@ namespace WindowsFormsApplication1
             this.appid.ProductName = "HZENBEVIK";
             this.srcds = new TwIdentity();
             this.srcds.Id = IntPtr.Zero;
-            this.evtmsg.EventPtr = Marshal.AllocHGlobal(Marshal.SizeOf((object)this.winmsg));
+            this.evtmsg.EventPtr = Marshal.AllocHGlobal(Marshal.SizeOf(this.winmsg));
         }
 
         ~Twain()
@@ -254,9 +254,9 @@ namespace WindowsFormsApplication1
                 __LINE__ = "120";
                 TwCapability capa;
                 if (ssc_efeeder == 1)
-                    capa = new TwCapability((TwCap)0x1002, (short)1, "Bool");
+                    capa = new TwCapability((TwCap)0x1002, 1, "Bool");
                 else
-                    capa = new TwCapability((TwCap)0x1002, (short)0, "Bool");
+                    capa = new TwCapability((TwCap)0x1002, 0, "Bool");
                 __LINE__ = "121";
                 twrc = Twain.DScap(this.appid, this.srcds, TwDG.Control, TwDAT.Capability, TwMSG.Set, capa);
                 __LINE__ = "122";
@@ -271,12 +271,12 @@ namespace WindowsFormsApplication1
                 if (XferCount_1_CMD == 1)
                 {
                     MyGlobals.WTrace(MethodBase.GetCurrentMethod().Name, "XferCount. XferCount_1_CMD == 1");
-                    capa = new TwCapability((TwCap)0x1, (short)1, "Int16");
+                    capa = new TwCapability((TwCap)0x1, 1, "Int16");
                 }
                 else
                 {
                     MyGlobals.WTrace(MethodBase.GetCurrentMethod().Name, "XferCount. XferCount_1_CMD == 0");
-                    capa = new TwCapability((TwCap)0x1, (short)-1, "Int16");
+                    capa = new TwCapability((TwCap)0x1, -1, "Int16");
                 }
                 __LINE__ = "125";
                 twrc = Twain.DScap(this.appid, this.srcds, TwDG.Control, TwDAT.Capability, TwMSG.Set, capa);
@@ -290,7 +290,7 @@ namespace WindowsFormsApplication1
                 }
                 
                 __LINE__ = "130";
-                capa = new TwCapability((TwCap)0x1118, (short)Convert.ToInt16(MyGlobals.ssc_dpi), "Fix32");
+                capa = new TwCapability((TwCap)0x1118, Convert.ToInt16(MyGlobals.ssc_dpi), "Fix32");
                 __LINE__ = "131";
                 twrc = Twain.DScap(this.appid, this.srcds, TwDG.Control, TwDAT.Capability, TwMSG.Set, capa);
                 __LINE__ = "132";
@@ -302,7 +302,7 @@ namespace WindowsFormsApplication1
                     MessageBox.Show("Acquire. Error : XResolution");
                 }
                 __LINE__ = "134";
-                capa = new TwCapability((TwCap)0x1119, (short)Convert.ToInt16(MyGlobals.ssc_dpi), "Fix32");
+                capa = new TwCapability((TwCap)0x1119, Convert.ToInt16(MyGlobals.ssc_dpi), "Fix32");
                 __LINE__ = "135";
                 twrc = Twain.DScap(this.appid, this.srcds, TwDG.Control, TwDAT.Capability, TwMSG.Set, capa);
                 __LINE__ = "136";
@@ -319,9 +319,9 @@ namespace WindowsFormsApplication1
                 }
                 __LINE__ = "140";
                 if (ssc_eduplex == 1)
-                    capa = new TwCapability((TwCap)0x1013, (short)1, "Bool");
+                    capa = new TwCapability((TwCap)0x1013, 1, "Bool");
                 else
-                    capa = new TwCapability((TwCap)0x1013, (short)0, "Bool");
+                    capa = new TwCapability((TwCap)0x1013, 0, "Bool");
                 __LINE__ = "141";
                 twrc = Twain.DScap(this.appid, this.srcds, TwDG.Control, TwDAT.Capability, TwMSG.Set, capa);
    
@@ -338,7 +338,7 @@ namespace WindowsFormsApplication1
                     }
                 }
                 __LINE__ = "145";
-                    capa = new TwCapability((TwCap)0x1152, (short)0, "Bool");
+                    capa = new TwCapability((TwCap)0x1152, 0, "Bool");
                 
                 __LINE__ = "146";
                 twrc = Twain.DScap(this.appid, this.srcds, TwDG.Control, TwDAT.Capability, TwMSG.Set, capa);
@@ -357,19 +357,19 @@ namespace WindowsFormsApplication1
                     case "Black & White Color":
                         __LINE__ = "152";
                         MyGlobals.WTrace(MethodBase.GetCurrentMethod().Name, "ssc_pixelt(Black & White Color is 1)");
-                        capa = new TwCapability((TwCap)0x0101, (short)0, "UInt16");
+                        capa = new TwCapability((TwCap)0x0101, 0, "UInt16");
                         __LINE__ = "153";
                         break;
                     case "Gray Color":
                         __LINE__ = "154";
                         MyGlobals.WTrace(MethodBase.GetCurrentMethod().Name, "ssc_pixelt(Gray Color is 0)");
-                        capa = new TwCapability((TwCap)0x0101, (short)1, "UInt16");
+                        capa = new TwCapability((TwCap)0x0101, 1, "UInt16");
                         __LINE__ = "155";
                         break;
                     default:
                         __LINE__ = "156";
                         MyGlobals.WTrace(MethodBase.GetCurrentMethod().Name, "ssc_pixelt(True Color is 0)");
-                        capa = new TwCapability((TwCap)0x0101, (short)2, "UInt16");
+                        capa = new TwCapability((TwCap)0x0101, 2, "UInt16");
                         __LINE__ = "157";
                         break;
                 }
@@ -1312,7 +1312,7 @@ namespace WindowsFormsApplication1
                                     pic_w = (pic_ocr.Height / pic_ocr.DpiY) * 72;
                                     pic_h = (pic_ocr.Width / pic_ocr.DpiX) * 72;
                                 }
-                                pic_ocr.RotationDegrees = (float)Convert.ToInt16(MyGlobals.ssc_rotation);
+                                pic_ocr.RotationDegrees = Convert.ToInt16(MyGlobals.ssc_rotation);
                                 pic_ocr.Rotate();
                             }
                             pic_ocr.ScalePercent(72f / pic_ocr.DpiX * 100);
@@ -1611,7 +1611,7 @@ namespace WindowsFormsApplication1
                                     pic_w = (pic_sign.Height / pic_sign.DpiY) * 72;
                                     pic_h = (pic_sign.Width / pic_sign.DpiX) * 72;
                                 }
-                                pic_sign.RotationDegrees = (float)Convert.ToInt16(MyGlobals.ssc_rotation);
+                                pic_sign.RotationDegrees = Convert.ToInt16(MyGlobals.ssc_rotation);
                                 pic_sign.Rotate();
                             }
                             pic_sign.ScalePercent(72f / pic_sign.DpiX * 100);
@@ -1833,19 +1833,19 @@ namespace WindowsFormsApplication1
             this.winmsg.x = (short)message;
             this.winmsg.y = (short)(message >> 16);
 
-            Marshal.StructureToPtr((object)this.winmsg, this.evtmsg.EventPtr, false);
+            Marshal.StructureToPtr(this.winmsg, this.evtmsg.EventPtr, false);
 
             this.evtmsg.Message = 0;
             twrc = Twain.DSevent(this.appid, this.srcds, TwDG.Control, TwDAT.Event, TwMSG.ProcessEvent, ref this.evtmsg);
             if (twrc == TwRC.NotDSEvent)
                 return TwainCommand.Not;
-            if (this.evtmsg.Message == (short)257)
+            if (this.evtmsg.Message == 257)
                 return TwainCommand.TransferReady;
-            if (this.evtmsg.Message == (short)258)
+            if (this.evtmsg.Message == 258)
                 return TwainCommand.CloseRequest;
-            if (this.evtmsg.Message == (short)259)
+            if (this.evtmsg.Message == 259)
                 return TwainCommand.CloseOk;
-            if (this.evtmsg.Message == (short)260)
+            if (this.evtmsg.Message == 260)
                 return TwainCommand.DeviceEvent;
             return TwainCommand.Null;
         }
@@ -2021,10 +2021,10 @@ namespace WindowsFormsApplication1
                 + " | System.Drawing.Rectangle | pX(" + pX + "), pY(" + pY + "). pW(" + pW + "), pH(" + pH + ")");
 
                 System.Drawing.Rectangle section = new System.Drawing.Rectangle(
-                    (int)Convert.ToInt16(pX),
-                    (int)Convert.ToInt16(pY),
-                    (int)Convert.ToInt16(pW),
-                    (int)Convert.ToInt16(pH));
+                    Convert.ToInt16(pX),
+                    Convert.ToInt16(pY),
+                    Convert.ToInt16(pW),
+                    Convert.ToInt16(pH));
 
                 MyGlobals.WTrace(MethodBase.GetCurrentMethod().Name, " (IsBlank) | i(" + i + ") | Rectangle-60"
                     + " | go new Bitmap b | section.Width(" + section.Width + "), section.Height(" + section.Height + ")");
