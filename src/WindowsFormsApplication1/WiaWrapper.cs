@@ -82,7 +82,6 @@ namespace WindowsFormsApplication1
             {
                 if (info.DeviceID == DeviceID)
                 {
-                    WIA.Properties wiaProp = info.Properties;
                     wia_dev=info.Connect();
                     return wia_dev;
                 }
@@ -92,7 +91,7 @@ namespace WindowsFormsApplication1
 
         private bool HasMorePages(WIA.Device wia)
         {
-            WIA.Property p1 = null, p2 = null;
+            WIA.Property handlingSelect = null, handlingStatus = null;
             string s = string.Empty;
             string name;
 
@@ -108,10 +107,10 @@ namespace WindowsFormsApplication1
                     {
                         string value = p.Value.ToString();
                         s = s + name + " " + value + "<br>";
-                        if (p.PropertyID == 3088)
-                            p1 = p;
+                        if (p.PropertyID == WIA_DPS_DOCUMENT_HANDLING_SELECT)
+                            handlingSelect = p;
                         if (p.PropertyID == 3087)
-                            p2 = p;
+                            handlingStatus = p;
                     }
                 }
             }
@@ -120,8 +119,8 @@ namespace WindowsFormsApplication1
                 return false;
             }
 
-            if (p1 != null && p2 != null && (Convert.ToUInt32(p1.Value) & 1) != 0)
-                return (Convert.ToUInt32(p2.Value) & 1) != 0;
+            if (handlingSelect != null && handlingStatus != null && (Convert.ToUInt32(handlingSelect.Value) & FEEDER) != 0)
+                return (Convert.ToUInt32(handlingStatus.Value) & 1) != 0;
             else
             {
                 return false;
