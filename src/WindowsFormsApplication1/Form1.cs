@@ -290,7 +290,7 @@ namespace WindowsFormsApplication1 {
             return bits;
         }
 
-        private static WiaWrapper s = new WiaWrapper();
+        private static WiaWrapper wia = new WiaWrapper();
         // Acquire the captured image
         private ArrayList ButtonScan_Click_hwia(short isc_pagfac, short ssc_efeeder, short ssc_eduplex, short ssc_horizontal, string ssc_tipodoc, short ssc_twimgi, short ssc_evarios) {
             MyGlobals.WTrace(MethodBase.GetCurrentMethod().Name, "Inicio");
@@ -300,22 +300,22 @@ namespace WindowsFormsApplication1 {
                 PageSize pPageSize;
                 pPageSize.Height = 0;  // esto significa que no estoy cortando las paginas, está escaneando
                 pPageSize.Width = 0;   // el fullsize; pero no modifica la geometria de la pag.
-                s.rotatePage = false;  // rota página 180 grados
-                s.DPI = Convert.ToInt16(MyGlobals.ssc_dpi);
-                s.useAdf = false;
-                s.duplex = false;
-                s.pageSize = pPageSize;
+                wia.rotatePage = false;  // rota página 180 grados
+                wia.DPI = Convert.ToInt16(MyGlobals.ssc_dpi);
+                wia.useAdf = false;
+                wia.duplex = false;
+                wia.pageSize = pPageSize;
 
-                if (s.DeviceID == null || s.DeviceID == "") {
-                    s.SelectScanner();
+                if (wia.DeviceID == null || wia.DeviceID == "") {
+                    wia.SelectScanner();
                 }
 
-                if (s.DeviceID == null || s.DeviceID == "") {
+                if (wia.DeviceID == null || wia.DeviceID == "") {
                     return new ArrayList();
                 }
 
-                s.formulario = this;
-                bits = s.Scan_hwia(this, isc_pagfac, ssc_efeeder, ssc_eduplex, ssc_horizontal, ssc_tipodoc, ssc_twimgi, ssc_evarios);
+                wia.formulario = this;
+                bits = wia.Scan_hwia(this, isc_pagfac, ssc_efeeder, ssc_eduplex, ssc_horizontal, ssc_tipodoc, ssc_twimgi, ssc_evarios);
             }
             catch (Exception ex) {
                 MyGlobals.WTrace(MethodBase.GetCurrentMethod().Name, "ex.Message(" + ex.Message + ")");
