@@ -296,8 +296,6 @@ namespace WindowsFormsApplication1
 
         StreamReader f_i;
 
-        string[] info;
-
         try
         {  
             // Identificador de MS Windows usuario Sesion MK
@@ -472,13 +470,7 @@ namespace WindowsFormsApplication1
         {
         // Errors go only to the console, with the sdebug step code, and the fields keep whatever
         // was read before the failure.
-        info = new string[5];
-        info[0] = "MyGlobals. Leer_ini. sdebug(";
-        info[1] = sdebug;
-        info[2] = "), Error : ";
-        info[3] = e.Message;
-        info[4] = "\n"; 
-        Console.WriteLine(string.Concat(info));
+        Console.WriteLine("MyGlobals. Leer_ini. sdebug(" + sdebug + "), Error : " + e.Message + "\n");
         }
     }
    
@@ -491,8 +483,6 @@ namespace WindowsFormsApplication1
         string sdebug = "000";
 
         StreamReader f_i;
-
-        string[] info;
 
         try
         {  
@@ -534,13 +524,7 @@ namespace WindowsFormsApplication1
         }
         catch (System.Exception e)
         {
-            info = new string[5];
-            info[0] = "MyGlobals. Leer_ini. sdebug(";
-            info[1] = sdebug;
-            info[2] = "), Error : ";
-            info[3] = e.Message;
-            info[4] = "\n"; 
-            Console.WriteLine(string.Concat(info));
+            Console.WriteLine("MyGlobals. Leer_ini. sdebug(" + sdebug + "), Error : " + e.Message + "\n");
         }
 
         // Runs after the try block as well, so the company value is traced even when the read
