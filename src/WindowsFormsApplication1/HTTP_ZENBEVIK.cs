@@ -224,7 +224,7 @@ namespace WindowsFormsApplication1
                     {
                         return "99" + W_fichero;
                     }
-                    string W_extens = "";
+                    string W_destino = "";
                     int i = W_fichero.Length - 1;
                     while (i >= 0 && W_fichero.Substring(i, 1) != ".")
                     {
@@ -232,20 +232,20 @@ namespace WindowsFormsApplication1
                     }
                     if (i >= 0)
                     {
-                        W_extens = W_dir + "\\" + W_id + "." + W_fichero.Substring(i + 1);
+                        W_destino = W_dir + "\\" + W_id + "." + W_fichero.Substring(i + 1);
                     }
                     else
                     {
-                        W_extens = W_dir + "\\" + W_fichero;
+                        W_destino = W_dir + "\\" + W_fichero;
                     }
                     try
                     {
-                        if (File.Exists(W_extens)) File.Delete(W_extens);
+                        if (File.Exists(W_destino)) File.Delete(W_destino);
                         if (MyGlobals.sftp_usu == "REDLOCAL")
                         {
                             string W_archiv = "";
                             W_archiv = MyGlobals.sftp_host + "\\out\\" + W_fichero;
-                            File.Copy(W_archiv, W_extens, true);
+                            File.Copy(W_archiv, W_destino, true);
                         }
                         else
                         {
@@ -267,7 +267,7 @@ namespace WindowsFormsApplication1
                             W_args = W_args + " -p " + MyGlobals.sftp_pass;
                             if (W_cport.Length > 0) W_args = W_args + " -P " + W_cport;
                             W_args = W_args + " -C " + W_chost;
-                            W_args = W_args + " \"/OUT/" + W_fichero + "\" \"" + W_extens + "\"";
+                            W_args = W_args + " \"/OUT/" + W_fichero + "\" \"" + W_destino + "\"";
 
                             Process proc = new Process();
                             proc.StartInfo.UseShellExecute = false;
@@ -285,13 +285,13 @@ namespace WindowsFormsApplication1
                     {
                         MyGlobals.WTrace(MethodBase.GetCurrentMethod().Name, " | Error | " + ex.Message);
                     }
-                    if (File.Exists(W_extens))
+                    if (File.Exists(W_destino))
                     {
-                        W_resultado = "00" + W_extens;
+                        W_resultado = "00" + W_destino;
                     }
                     else
                     {
-                        W_resultado = "99" + W_extens;
+                        W_resultado = "99" + W_destino;
                     }
                 }
             }
