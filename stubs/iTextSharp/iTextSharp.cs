@@ -67,7 +67,7 @@ namespace iTextSharp.text
         public bool SetPageSize(Rectangle r) => D.SetPageSize(r.R);
         public bool NewPage() => D.NewPage();
         public bool Add(Image i) => D.Add(i.I);
-        // As iText 5, closes the writer's stream (the package leaves it open); a closed MemoryStream still gives GetBuffer().
+        // As iText 5, closes the writer's stream (the package leaves it open); a closed MemoryStream still gives ToArray().
         public void Close() { D.Close(); Out?.Close(); }
         public void Dispose() { if (D.IsOpen()) Close(); }
     }
